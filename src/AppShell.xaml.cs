@@ -1,0 +1,49 @@
+using Microsoft.Extensions.DependencyInjection;
+using Sayim.Views;
+
+namespace Sayim
+{
+    public partial class AppShell : Shell
+    {
+        public AppShell()
+        {
+            InitializeComponent();
+
+            // Login sayfası sınıf oluşturucu enjeksiyonu ile servislerle çözülür
+            var httpClient = new HttpClient();
+            // These instances are built here by hand, so they are separate from the singletons
+            // registered in MauiProgram and share no state with them.
+            var settingsService = new Services.SettingsService();
+            var sqliteService = new Services.SQLiteService();
+            var userService = new Services.UserService(sqliteService);
+            var apiService = new Services.ApiService(httpClient, settingsService);
+            // The login page gets its dependencies through its constructor, so it must be created
+            // after all four services.
+            var loginPage = new LoginPage(apiService, settingsService, sqliteService, userService);
+            
+            // Shell içine login sayfasını ekle
+            var shellContent = new ShellContent
+            {
+                Title = "Giriş",
+                Content = loginPage,
+                Route = "LoginPage"
+            };
+
+            var shellItem = new ShellItem
+            {
+                Title = "Sayım Sistemi"
+            };
+
+            var shellSection = new ShellSection
+            {
+                Title = "Giriş"
+            };
+
+            // Content goes in a section, the section in an item, the item in the shell; the shell
+            // shows nothing until this chain reaches Items.
+            shellSection.Items.Add(shellContent);
+            shellItem.Items.Add(shellSection);
+            this.Items.Add(shellItem);
+        }
+    }
+}

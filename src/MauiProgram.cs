@@ -1,0 +1,102 @@
+using CommunityToolkit.Maui;
+using Microsoft.Maui.Handlers;
+using Sayim.Platforms.Android;
+using Sayim.Services;
+using Sayim.Views;
+using Syncfusion.Maui.Core.Hosting;
+
+namespace Sayim
+{
+    /// <summary>
+    /// .NET MAUI uygulamasının Program sınıfı.
+    /// Bu sınıf uygulamanın giriş noktası olarak hizmet verir ve uygulama yapılandırmasını,
+    /// servislerin kaydını ve diğer başlangıç işlemlerini gerçekleştirir.
+    /// </summary>
+    public static class MauiProgram
+    {
+        /// <summary>
+        /// MAUI uygulamasını oluşturan ve yapılandıran metod.
+        /// Bu metod uygulamanın ana bileşenlerini ve servislerini ayarlar.
+        /// </summary>
+        /// <returns>Yapılandırılmış MAUI uygulaması</returns>
+        public static MauiApp CreateMauiApp()
+        {
+            var builder = MauiApp.CreateBuilder();
+
+            builder
+                .UseMauiApp<App>()
+                .UseMauiCommunityToolkit()
+                .ConfigureSyncfusionCore()
+                .ConfigureFonts(fonts =>
+                {
+                    fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
+                    fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
+                });
+
+            // HttpClient'ı oluştur ve yapılandır
+            builder.Services.AddSingleton(provider =>
+            {
+                // Redirects are not followed automatically, so callers see 3xx responses
+                // themselves; cookies persist across requests on this shared client.
+                var handler = new HttpClientHandler
+                {
+                    UseCookies = true,
+                    AllowAutoRedirect = false
+                };
+
+                var client = new HttpClient(handler);
+                // Replaces the default 100-second timeout so long requests are not cut off.
+                client.Timeout = TimeSpan.FromMinutes(5); // Uzun timeout
+                
+                return client;
+            });
+            
+            // Servisleri kaydet
+            builder.Services.AddSingleton<Services.SettingsService>();
+            builder.Services.AddSingleton<Services.SQLiteService>();
+            // ApiService is resolved with the HttpClient singleton above, so every request shares
+            // one handler and cookie store.
+            builder.Services.AddSingleton<Services.ApiService>();
+            // Other code depends on the interface; only the Android implementation is registered.
+            builder.Services.AddSingleton<Services.IKeyboardService, Platforms.Android.KeyboardService>();
+            
+            // Sayfaları kaydet
+            builder.Services.AddTransient<LoginPage>();
+            // Pages are transient, so each resolve creates a fresh page with fresh state.
+            builder.Services.AddTransient<MenuPage>();
+            builder.Services.AddTransient<DataSyncPage>();
+            builder.Services.AddTransient<UserSelectionPage>();
+            builder.Services.AddTransient<SettingsPage>();
+            builder.Services.AddTransient<MainPage>();
+            
+            // Sayısal Entry'lerde ondalık ayırıcı olarak hem nokta hem virgül kabul et
+            Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("AllowDotCommaForNumeric", (handler, view) =>
+            {
+                try
+                {
+                    var native = handler?.PlatformView as Android.Widget.EditText;
+                    if (native != null)
+                    {
+                        var inputType = native.InputType;
+                        // Only fields already set to a numeric type are changed; text fields keep
+                        // their keyboard.
+                        if ((inputType & Android.Text.InputTypes.ClassNumber) != 0 ||
+                            (inputType & Android.Text.InputTypes.NumberFlagDecimal) != 0)
+                        {
+                            // Decimal klavye + nokta|virgül kabul et
+                            native.SetRawInputType(Android.Text.InputTypes.ClassNumber |
+                                                   Android.Text.InputTypes.NumberFlagDecimal);
+                            // The listener accepts just digits, dot and comma. Both separators can
+                            // be typed whatever the device culture, so parsing code must handle
+                            // either one.
+                            native.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance("0123456789.,");
+                        }
+                    }
+                }
+                catch { }
+            });
+            
+            return builder.Build();
+        }
+    }
+}
