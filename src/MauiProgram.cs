@@ -1,6 +1,8 @@
 using CommunityToolkit.Maui;
 using Microsoft.Maui.Handlers;
+#if ANDROID
 using Sayim.Platforms.Android;
+#endif
 using Sayim.Services;
 using Sayim.Views;
 using Syncfusion.Maui.Core.Hosting;
@@ -58,7 +60,9 @@ namespace Sayim
             // one handler and cookie store.
             builder.Services.AddSingleton<Services.ApiService>();
             // Other code depends on the interface; only the Android implementation is registered.
+#if ANDROID
             builder.Services.AddSingleton<Services.IKeyboardService, Platforms.Android.KeyboardService>();
+#endif
             
             // Sayfaları kaydet
             builder.Services.AddTransient<LoginPage>();
@@ -67,8 +71,8 @@ namespace Sayim
             builder.Services.AddTransient<DataSyncPage>();
             builder.Services.AddTransient<UserSelectionPage>();
             builder.Services.AddTransient<SettingsPage>();
-            builder.Services.AddTransient<MainPage>();
             
+#if ANDROID
             // Sayısal Entry'lerde ondalık ayırıcı olarak hem nokta hem virgül kabul et
             Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("AllowDotCommaForNumeric", (handler, view) =>
             {
@@ -95,6 +99,7 @@ namespace Sayim
                 }
                 catch { }
             });
+#endif
             
             return builder.Build();
         }

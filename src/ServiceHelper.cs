@@ -1,4 +1,3 @@
-using Android.OS;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Sayim

@@ -765,6 +765,23 @@ namespace Sayim.Services
             }
         }
 
+        public async Task<int> GetSayimSonucuCountByEvrakNoAsync(int evrakNo)
+        {
+            try
+            {
+                return await Task.Run(() =>
+                {
+                    return _database.Table<SayimSonucuEntity>()
+                        .Where(s => s.SymEvrakno == evrakNo)
+                        .Count();
+                });
+            }
+            catch (Exception ex)
+            {
+                return 0;
+            }
+        }
+
         public async Task<bool> DeleteSayimSonucuAsync(string guid)
         {
             try

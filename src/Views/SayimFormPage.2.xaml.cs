@@ -189,7 +189,7 @@ namespace Sayim.Views
                 }
 
                 // Platform spesifik focus işlemleri - sadece hem Handler hem de VisualParent varsa focus yap
-                if (BarkodEntry?.Handler != null && BarkodEntry.VisualParent != null)
+                if (BarkodEntry?.Handler != null && BarkodEntry.Parent != null)
                 {
                     // Android için: Handler'ın native platform view'ını kontrol et
 #if ANDROID
@@ -214,11 +214,11 @@ namespace Sayim.Views
 #else
                     // iOS/diğer platformlar için: Sadece gerekli durumlarda unfocus yap
                     // VisualParent null kontrolü - sayfa henüz render edilmemiş olabilir
-                    if (SayimVerileriSearchEntry?.IsFocused == true && SayimVerileriSearchEntry.VisualParent != null)
+                    if (SayimVerileriSearchEntry?.IsFocused == true && SayimVerileriSearchEntry.Parent != null)
                     {
                         SayimVerileriSearchEntry.Unfocus();
                     }
-                    if (MiktarEntry?.IsFocused == true && !MiktarPopupOverlay.IsVisible && MiktarEntry.VisualParent != null)
+                    if (MiktarEntry?.IsFocused == true && !MiktarPopupOverlay.IsVisible && MiktarEntry.Parent != null)
                     {
                         MiktarEntry.Unfocus();
                     }
@@ -367,6 +367,31 @@ namespace Sayim.Views
             }
         }
 
+        /// <summary>
+        /// Satırın stokunu yükler ve miktar popup'ını açar; girilen miktar bu satıra eklenir.
+        /// </summary>
+        private async Task LoadDataForEditWithBaseUnit(Sayim.Models.Database.SayimSonucuEntity veri)
+        {
+            PageLoadingOverlay.IsVisible = true;
+            try
+            {
+                var stok = await _sqliteService.GetStockByCodeAsync(veri.SymStokkodu);
+                if (stok == null)
+                {
+                    ShowError("Stok bilgileri bulunamadı.");
+                    return;
+                }
+
+                _seciliStok = stok;
+                _mevcutKayitGuid = veri.SymGuid;
+                ShowMiktarPopup();
+            }
+            finally
+            {
+                PageLoadingOverlay.IsVisible = false;
+            }
+        }
+
         private async void OnEvrakSayimVeriSilClicked(object? sender, EventArgs e)
         {
             try
@@ -382,6 +407,7 @@ namespace Sayim.Views
                         await _sqliteService.DeleteSayimSonucuAsync(veri.SymGuid);
                         await LoadEvrakSayimVerileriAsync();
                         _toplamSatir = await _sqliteService.GetSayimSonucuCountByEvrakNoAsync(_evrakNo);
+                        ToplamSatirLabel.Text = _toplamSatir.ToString();
                         
                         ShowSuccess("Kayıt başarıyla silindi.");
                     }
@@ -748,11 +774,13 @@ namespace Sayim.Views
             // Handler'ın ilk defa yüklendiğini kontrol et
             entry.HandlerChanged += (s, e) =>
             {
+#if ANDROID
                 if (entry.Handler?.PlatformView is Android.Widget.EditText editText)
                 {
                     editText.SetShowSoftInputOnFocus(false);
                     editText.ClearFocus();
                 }
+#endif
             };
 
             var cancelButton = new Button { Text = "İptal" };

@@ -9,21 +9,6 @@ namespace Sayim.Views
 {
     public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
     {
-        /// <summary>
-        /// Bound to the CollectionView by the name "EvrakSayimVerileri" as a string, so renaming
-        /// this property silently breaks the list binding.
-        /// </summary>
-        public ObservableCollection<EvrakSatir> EvrakSayimVerileri { get; set; } = new();
-        public event PropertyChangedEventHandler? PropertyChanged;
-        /// <summary>
-        /// CallerMemberName fills in the calling property's name, so setters can call this with no
-        /// argument.
-        /// </summary>
-        protected virtual void OnPropertyChanged([CallerMemberName] string? propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
         private Label DepoLabel;
         private Label EvrakNoLabel;
         private Label ToplamSatirLabel;
@@ -59,6 +44,41 @@ namespace Sayim.Views
         private Button KaydetButton;
 
         /// <summary>
+        /// Evrakın bir sayım satırı: stok adı, kodu, miktarı; ✏️ ile satıra miktar eklenir, 🗑️ ile
+        /// silinir. Her iki buton da satırı CommandParameter olarak taşır.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            var stokIsmiLabel = new Label { FontSize = 14, FontAttributes = FontAttributes.Bold, TextColor = Color.FromArgb("#1E293B") };
+            stokIsmiLabel.SetBinding(Label.TextProperty, "StokIsmi");
+            var stokKoduLabel = new Label { FontSize = 12, TextColor = Color.FromArgb("#64748B") };
+            stokKoduLabel.SetBinding(Label.TextProperty, "SymStokkodu", stringFormat: "Kod: {0}");
+            var miktarLabel = new Label { FontSize = 13, FontAttributes = FontAttributes.Bold, TextColor = Color.FromArgb("#2563EB") };
+            miktarLabel.SetBinding(Label.TextProperty, "SymMiktar1", stringFormat: "Miktar: {0}");
+
+            var duzenleButton = new Button { Text = "✏️", FontSize = 14, BackgroundColor = Color.FromArgb("#2563EB"), TextColor = Colors.White, WidthRequest = 40, HeightRequest = 40, CornerRadius = 20 };
+            duzenleButton.SetBinding(Button.CommandParameterProperty, ".");
+            duzenleButton.Clicked += OnEvrakSayimVeriDuzenleClicked;
+            var silButton = new Button { Text = "🗑️", FontSize = 14, BackgroundColor = Color.FromArgb("#DC2626"), TextColor = Colors.White, WidthRequest = 40, HeightRequest = 40, CornerRadius = 20 };
+            silButton.SetBinding(Button.CommandParameterProperty, ".");
+            silButton.Clicked += OnEvrakSayimVeriSilClicked;
+
+            var satirGrid = new Grid
+            {
+                Padding = new Thickness(12),
+                ColumnSpacing = 8,
+                ColumnDefinitions = new ColumnDefinitionCollection
+                {
+                    new ColumnDefinition(GridLength.Star),
+                    new ColumnDefinition(GridLength.Auto)
+                }
+            };
+            satirGrid.Add(new StackLayout { Spacing = 2, Children = { stokIsmiLabel, stokKoduLabel, miktarLabel } }, 0);
+            satirGrid.Add(new StackLayout { Spacing = 4, Children = { duzenleButton, silButton } }, 1);
+            return satirGrid;
+        }
+
+        /// <summary>
         /// Builds the whole page in code. The four overlay layers go last into one Grid, so they
         /// stack over the scroll view in that order, with the quantity popup on top. The page
         /// starts with the loading overlay visible and the save button disabled.
@@ -67,11 +87,11 @@ namespace Sayim.Views
         {
             // Sayfa stilleri
             var modernCardStyle = new Style(typeof(Frame));
-            modernCardStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 16f });
-            modernCardStyle.Setters.Add(new Setter { Property = Frame.PaddingProperty, Value = new Thickness(20) });
-            modernCardStyle.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = true });
+            modernCardStyle.Setters.Add(new Setter { Property = Microsoft.Maui.Controls.Frame.CornerRadiusProperty, Value = 16f });
+            modernCardStyle.Setters.Add(new Setter { Property = Microsoft.Maui.Controls.Frame.PaddingProperty, Value = new Thickness(20) });
+            modernCardStyle.Setters.Add(new Setter { Property = Microsoft.Maui.Controls.Frame.HasShadowProperty, Value = true });
             modernCardStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.FromArgb("#FFFFFF") });
-            modernCardStyle.Setters.Add(new Setter { Property = Frame.BorderColorProperty, Value = Color.FromArgb("#E2E8F0") });
+            modernCardStyle.Setters.Add(new Setter { Property = Microsoft.Maui.Controls.Frame.BorderColorProperty, Value = Color.FromArgb("#E2E8F0") });
 
             var modernPrimaryButton = new Style(typeof(Button));
             modernPrimaryButton.Setters.Add(new Setter { Property = Button.TextColorProperty, Value = Colors.White });

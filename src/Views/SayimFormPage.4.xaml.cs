@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using Sayim.Models.Database;
-using Sayim.ViewModels;
 #if ANDROID
 using Android.Content;
 using Android.Views.InputMethods;

@@ -5,10 +5,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui;
 using Sayim.Models;
 using Sayim.Models.Database;
-using Sayim.Services.Http;
 using Sayim.Services;
-using Sayim.Services.Database;
-using Sayim.Constants;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net.Http;
@@ -73,7 +70,7 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
 
     #endregion
 
-    private async Task OnSaveClicked(object sender, EventArgs e)
+    private async Task SaveSayimSonucu()
     {
         
         try
@@ -150,7 +147,7 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
 			if (!string.IsNullOrWhiteSpace(_mevcutKayitGuid))
 			{
 				// Sayım Sonucu düzenleme (mevcut kayıt güncelle)
-				var existingObj = await _sqliteService.GetSayimSonucuAsync(_mevcutKayitGuid);
+				var existingObj = await _sqliteService.GetSayimSonucuByGuidAsync(_mevcutKayitGuid);
 				if (existingObj is SayimSonucuEntity existingEntity)
 				{
 					// decimal -> double dönüşümü

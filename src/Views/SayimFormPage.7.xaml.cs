@@ -1,12 +1,7 @@
-using CommunityToolkit.Maui.Alerts;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
 using Sayim.Models.Database;
 using Sayim.Services;
-using Sayim.Services.Fiyat;
-using Sayim.Services.Print;
-using Sayim.ViewModels.Base;
-using Sayim.Utils;
 using Sayim.Models;
 using System.ComponentModel;
 

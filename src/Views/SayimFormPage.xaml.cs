@@ -7,14 +7,10 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Dispatching;
-using Sayim.Constants;
-using Sayim.Helpers;
-using Sayim.Localization;
 using Sayim.Models;
 using Sayim.Models.Database;
 using Sayim.Services;
 using Sayim.Views;
-using Sayim.Views.Helpers;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Globalization;
@@ -148,6 +144,7 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
             {
                 try
                 {
+#if ANDROID
                     var handler = BarkodEntry?.Handler;
                     var native = handler?.PlatformView;
                     // Android only. The numeric input type and hiding the soft keyboard are
@@ -162,6 +159,7 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
                                 ?.GetSystemService(Android.Content.Context.InputMethodService);
                         imm?.HideSoftInputFromWindow(editText.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
                     }
+#endif
                 }
                 catch (Exception) { }
             });

@@ -144,11 +144,10 @@ namespace Sayim.Views
                 if (EvrakCollectionView.SelectedItem is EvrakModel selectedEvrak)
                 {
                     // Seçilen evrakın sayım ekranını aç
-                    var depolarService = new DepolarService(new System.Net.Http.HttpClient(), new SettingsService(), _sqliteService);
-                    var depolarPage = new DepolarPage(depolarService, _sqliteService);
-                    
-                    // Replacing MainPage leaves no back stack entry for this page.
-                    Application.Current.MainPage = new NavigationPage(depolarPage);
+                    await Navigation.PushAsync(new SayimFormPage(
+                        new DepotModel { DepNo = selectedEvrak.DepoNo, DepAdi = selectedEvrak.DepoAdi },
+                        selectedEvrak.EvrakNo,
+                        selectedEvrak.Tarih));
                 }
                 else
                 {
