@@ -74,6 +74,8 @@ public partial class LoginPage : ContentPage
                 // Kullanıcı bilgilerini global nesneye kaydet
                 var users = await _sqliteService.GetUsersAsync();
                 var matchedUser = users.FirstOrDefault(u => u.KullaniciAdi == _loginModel.UserName);
+                // İlk girişte yerel kullanıcı tablosu henüz boş: kullanıcıyı API'nin listesinden al
+                matchedUser ??= (await _apiService.GetUsersAsync()).FirstOrDefault(u => u.KullaniciAdi == _loginModel.UserName);
 
                 if (matchedUser != null)
                 {

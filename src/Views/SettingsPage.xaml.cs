@@ -76,6 +76,8 @@ public partial class SettingsPage : ContentPage
 
             // Kaydet
             await _settingsService.SaveSettingsAsync(_currentSettings);
+            // Gönderim çağrıları adresi ApiService kurulurken alır: kaydedilen adresi ona da ver
+            _apiService.SetBaseUrl(_currentSettings.ApiUrl);
             
             // The alert is awaited, so the page returns to the root only after the user dismisses
             // it. Any exception, including one from navigation, is shown in the error card.
