@@ -673,9 +673,14 @@ namespace Sayim.Views
 
         private void RestoreLastValidMiktar()
         {
-            _suppressMiktarTextChanged = true;
-            MiktarEntry.Text = _lastValidMiktarText;
-            _suppressMiktarTextChanged = false;
+            // TextChanged içinden verilen Text, MAUI'de dıştaki atama bitince uygulanır; o an
+            // bastırma kalkmış olur ve hata mesajı silinirdi. Bu yüzden atama sıraya bırakılır.
+            Dispatcher.Dispatch(() =>
+            {
+                _suppressMiktarTextChanged = true;
+                MiktarEntry.Text = _lastValidMiktarText;
+                _suppressMiktarTextChanged = false;
+            });
             
             // Focus geri verildikten sonra imleci text'in en başına getir ve tümünü seç
             if (!string.IsNullOrEmpty(_lastValidMiktarText))

@@ -84,7 +84,8 @@ public sealed class Ortam : IDisposable
     public int NumaraSonra(string etiket)
     {
         var satirlar = Ekran.Split('\n');
-        var i = Array.FindIndex(satirlar, s => s.Contains(etiket));
+        var i = Array.FindIndex(satirlar, s => s.Trim() == etiket);
+        if (i < 0) i = Array.FindIndex(satirlar, s => s.Contains(etiket));
         for (i++; i > 0 && i < satirlar.Length; i++)
         {
             var m = Regex.Match(satirlar[i], @"\[(\d+)\]");
