@@ -11,8 +11,7 @@ public class AyarlarTests
         using var ortam = new Ortam();
         ortam.Ac();
         ortam.Dokun("API Ayarları");
-        ortam.Komut($"type {ortam.NumaraSonra("API URL")} {ortam.Url}");
-        ortam.Komut($"type {ortam.NumaraSonra("Firma Kodu")} 01");
+        ortam.AyarlariYaz(calismaYili: "");
         var ekran = ortam.Dokun("Ayarları Kaydet");
         Assert.Contains("Çalışma yılı boş olamaz.", ekran);
 

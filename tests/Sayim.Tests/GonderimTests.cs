@@ -13,9 +13,7 @@ public class GonderimTests
         using var ortam = new Ortam();
         ortam.Ac();
         ortam.Dokun("API Ayarları");
-        ortam.Komut($"type {ortam.NumaraSonra("API URL")} {ortam.Url}");
-        ortam.Komut($"type {ortam.NumaraSonra("Firma Kodu")} 01");
-        ortam.Komut($"type {ortam.NumaraSonra("Çalışma Yılı")} 2026");
+        ortam.AyarlariYaz();
         ortam.Dokun("Ayarları Kaydet");
         ortam.Komut("Tamam");
         ortam.GirisYap();

@@ -99,6 +99,14 @@ public sealed class Ortam : IDisposable
     public string Barkod(string barkod) => Komut($"enter {NumaraSonra("📱 Barkod:")} {barkod}");
     public string Miktar(string miktar) => Komut($"type {NumaraSonra("Miktar:")} {miktar}");
 
+    /// <summary>On the settings screen: fills in this server's address, firma kodu and çalışma yılı.</summary>
+    public void AyarlariYaz(string calismaYili = "2026")
+    {
+        Komut($"type {NumaraSonra("API URL")} {Url}");
+        Komut($"type {NumaraSonra("Firma Kodu")} 01");
+        if (calismaYili.Length > 0) Komut($"type {NumaraSonra("Çalışma Yılı")} {calismaYili}");
+    }
+
     /// <summary>Logs in from the login screen; the login syncs the data and opens the menu.</summary>
     public string GirisYap(string kullanici = "AHMET", string sifre = "1234")
     {
