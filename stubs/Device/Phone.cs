@@ -154,9 +154,7 @@ public sealed class Phone
                 if (parts.Length > 2) entry.Text = parts[2];
                 entry.SendCompleted();
                 return null;
-            case "check" when element is CheckBox box:
-            case "tap" when element is CheckBox box2:
-                var checkBox = (CheckBox)element;
+            case "check" or "tap" when element is CheckBox checkBox:
                 checkBox.IsChecked = !checkBox.IsChecked;
                 return null;
             case "tap" when element is Button button:
