@@ -10,13 +10,13 @@ namespace Sayim
             InitializeComponent();
 
             // Login sayfası sınıf oluşturucu enjeksiyonu ile servislerle çözülür
-            var httpClient = new HttpClient();
-            // These instances are built here by hand, so they are separate from the singletons
-            // registered in MauiProgram and share no state with them.
-            var settingsService = new Services.SettingsService();
-            var sqliteService = new Services.SQLiteService();
+            // The services are the singletons registered in MauiProgram, so login shares their
+            // HttpClient (cookies, timeout, redirects) and OnSleep can cancel its requests.
+            var services = IPlatformApplication.Current!.Services;
+            var settingsService = services.GetRequiredService<Services.SettingsService>();
+            var sqliteService = services.GetRequiredService<Services.SQLiteService>();
             var userService = new Services.UserService(sqliteService);
-            var apiService = new Services.ApiService(httpClient, settingsService);
+            var apiService = services.GetRequiredService<Services.ApiService>();
             // The login page gets its dependencies through its constructor, so it must be created
             // after all four services.
             var loginPage = new LoginPage(apiService, settingsService, sqliteService, userService);

@@ -82,10 +82,9 @@ namespace Sayim
                     if (native != null)
                     {
                         var inputType = native.InputType;
-                        // Only fields already set to a numeric type are changed; text fields keep
-                        // their keyboard.
-                        if ((inputType & Android.Text.InputTypes.ClassNumber) != 0 ||
-                            (inputType & Android.Text.InputTypes.NumberFlagDecimal) != 0)
+                        // Only fields already set to the number class are changed; text and phone
+                        // fields keep their keyboard (their class and flag bits overlap these).
+                        if ((inputType & Android.Text.InputTypes.MaskClass) == Android.Text.InputTypes.ClassNumber)
                         {
                             // Decimal klavye + nokta|virgül kabul et
                             native.SetRawInputType(Android.Text.InputTypes.ClassNumber |

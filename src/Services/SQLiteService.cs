@@ -47,7 +47,8 @@ namespace Sayim.Services
                     var entities = users.Select(u => new UserEntity
                     {
                         KullaniciAdi = u.KullaniciAdi,
-                        Sifre = u.Sifre,
+                        // Şifre düz metin olarak değil, tuzlu özeti olarak saklanır
+                        Sifre = UserService.SifreOzeti(u.Sifre ?? string.Empty),
                         MikroKullaniciNo = u.MikroKullaniciNo,
                         Aktif = u.Aktif,
                         DepolarStr = u.DepolarStr,
@@ -732,13 +733,13 @@ namespace Sayim.Services
             }
         }
 
-        public async Task<UserEntity> GetCurrentUserAsync()
+        public async Task<UserEntity> GetCurrentUserAsync(string kullaniciAdi)
         {
             try
             {
                 return await Task.Run(() =>
                 {
-                    return _database.Table<UserEntity>().FirstOrDefault();
+                    return _database.Table<UserEntity>().FirstOrDefault(u => u.KullaniciAdi == kullaniciAdi);
                 });
             }
             catch (Exception ex)

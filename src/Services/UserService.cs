@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Sayim.Models;
 using Sayim.Models.Database;
@@ -34,7 +35,7 @@ namespace Sayim.Services
                 var users = await _sqliteService.GetUsersAsync();
                 var user = users.FirstOrDefault(u => u.KullaniciAdi == userName);
 
-                if (user != null && user.Sifre == password)
+                if (user != null && SifreDogrula(password, user.Sifre))
                 {
                     // UserEntity'ye dönüştür
                     var userEntity = new UserEntity
@@ -55,10 +56,29 @@ namespace Sayim.Services
 
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return false;
+                throw new Exception($"Giriş yapılırken hata: {ex.Message}");
             }
+        }
+
+        /// <summary>
+        /// Yerel kullanıcı tablosuna yazılacak şifre özeti: "tuz:özet" (PBKDF2-SHA256, base64).
+        /// </summary>
+        public static string SifreOzeti(string sifre, byte[]? tuz = null)
+        {
+            tuz ??= RandomNumberGenerator.GetBytes(16);
+            var ozet = Rfc2898DeriveBytes.Pbkdf2(sifre, tuz, 100_000, HashAlgorithmName.SHA256, 32);
+            return $"{Convert.ToBase64String(tuz)}:{Convert.ToBase64String(ozet)}";
+        }
+
+        public static bool SifreDogrula(string sifre, string? kayitliOzet)
+        {
+            var parcalar = kayitliOzet?.Split(':') ?? Array.Empty<string>();
+            if (parcalar.Length != 2) return false;
+            return CryptographicOperations.FixedTimeEquals(
+                System.Text.Encoding.ASCII.GetBytes(SifreOzeti(sifre, Convert.FromBase64String(parcalar[0]))),
+                System.Text.Encoding.ASCII.GetBytes(kayitliOzet!));
         }
 
         public void Logout()

@@ -63,7 +63,7 @@ public partial class LoginPage : ContentPage
 
             // Login model'ini güncelle
             _loginModel.UserName = UserNameEntry.Text.Trim();
-            _loginModel.Password = PasswordEntry.Text.Trim();
+            _loginModel.Password = PasswordEntry.Text;
             _loginModel.RememberMe = RememberMeCheckBox.IsChecked;
 
             // API'ye login isteği gönder

@@ -280,8 +280,8 @@ public partial class MenuPage : ContentPage
                 {
                     try
                     {
-                        // Önce veriyi al
-                        var veri = await _sqliteService.GetSayimSonucuByGuidAsync(guid);
+                        // Önce veriyi al: bellekteki kayıt sunucunun verdiği evrak numarasını taşır
+                        var veri = sayimSonuclari.FirstOrDefault(v => v.SymGuid == guid);
                         if (veri != null)
                         {
                             // Evrak grubunu takip et

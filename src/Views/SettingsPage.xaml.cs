@@ -139,8 +139,8 @@ public partial class SettingsPage : ContentPage
             var tempSettings = new ApiSettings
             {
                 ApiUrl = ApiUrlEntry.Text.Trim(),
-                FirmaKodu = FirmaKoduEntry.Text.Trim(),
-                CalismaYili = CalismaYiliEntry.Text.Trim()
+                FirmaKodu = FirmaKoduEntry.Text?.Trim() ?? string.Empty,
+                CalismaYili = CalismaYiliEntry.Text?.Trim() ?? string.Empty
             };
 
             // This stores the form values for real, before the API call. The test changes the

@@ -31,6 +31,17 @@ public sealed class StandInPageHandler : ViewHandler<IView, object>
     protected override object CreatePlatformView() => new object();
 }
 
+/// <summary>The platform application, set as IPlatformApplication.Current before the app is made,
+/// as the device does at start.</summary>
+public sealed class StandInPlatformApplication : IPlatformApplication
+{
+    public StandInPlatformApplication(IServiceProvider services) => Services = services;
+
+    public IServiceProvider Services { get; }
+
+    public IApplication Application { get; set; } = null!;
+}
+
 /// <summary>
 /// The app's services, plus the device's alert dialog under the key MAUI looks it up by.
 /// </summary>

@@ -32,7 +32,9 @@ public sealed class Phone
         {
             var mauiApp = MauiProgram.CreateMauiApp();
             _context = new MauiContext(new DeviceServices(mauiApp.Services, ShowAlert));
-            var app = mauiApp.Services.GetRequiredService<IApplication>();
+            var platform = new StandInPlatformApplication(_context.Services);
+            IPlatformApplication.Current = platform;
+            var app = platform.Application = mauiApp.Services.GetRequiredService<IApplication>();
             _window = (Window)app.CreateWindow(new ActivationState(_context));
             _window.FlowDirection = FlowDirection.LeftToRight;
             var handler = new StandInWindowHandler();

@@ -24,6 +24,7 @@ public class GirisTests
 
         var db = new SQLiteService();
         Assert.Equal(4, db.GetUserCount());
+        Assert.DoesNotContain(db.GetUsersAsync().GetAwaiter().GetResult(), u => u.Sifre == "1234");
         Assert.Equal(3, db.GetDepotCount());
         Assert.Equal(5, db.GetStockCount());
         Assert.Equal(6, db.GetBarcodeCount());

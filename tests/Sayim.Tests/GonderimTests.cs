@@ -44,7 +44,7 @@ public class GonderimTests
         Assert.Empty(new SQLiteService().GetSayimSonuclariAsync().GetAwaiter().GetResult());
 
         var gecmis = ortam.Dokun("Sayım Verilerini Aç").Replace("\r", "");
-        Assert.Contains("Depo: Merkez Depo\nBaşarılı\n2 stok", gecmis);
+        Assert.Contains("Evrak No: 1001\nDepo: Merkez Depo\nBaşarılı\n2 stok", gecmis);
     }
 
     [Fact]
