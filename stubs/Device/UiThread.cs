@@ -98,7 +98,8 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
         while (DateTime.UtcNow < end)
         {
             Thread.Sleep(20);
-            bool empty = _queue.Count == 0 && Volatile.Read(ref _busy) == 0;
+            // Work the app handed to the thread pool and that waits for a thread counts as queued.
+            bool empty = _queue.Count == 0 && Volatile.Read(ref _busy) == 0 && ThreadPool.PendingWorkItemCount == 0;
             if (empty && stop()) return;
             var sinceActivity = DateTime.UtcNow - new DateTime(Interlocked.Read(ref _lastActivityTicks), DateTimeKind.Utc);
             if (empty && Volatile.Read(ref _pendingTimers) == 0 && Volatile.Read(ref _openOperations) == 0 && sinceActivity >= quiet)
