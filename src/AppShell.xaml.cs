@@ -15,7 +15,7 @@ namespace Sayim
             var services = IPlatformApplication.Current!.Services;
             var settingsService = services.GetRequiredService<Services.SettingsService>();
             var sqliteService = services.GetRequiredService<Services.SQLiteService>();
-            var userService = new Services.UserService(sqliteService);
+            var userService = services.GetRequiredService<Services.UserService>();
             var apiService = services.GetRequiredService<Services.ApiService>();
             // The login page gets its dependencies through its constructor, so it must be created
             // after all four services.

@@ -56,6 +56,8 @@ namespace Sayim
             // Servisleri kaydet
             builder.Services.AddSingleton<Services.SettingsService>();
             builder.Services.AddSingleton<Services.SQLiteService>();
+            // Holds the logged-in user for every page that returns to the menu.
+            builder.Services.AddSingleton<Services.UserService>();
             // ApiService is resolved with the HttpClient singleton above, so every request shares
             // one handler and cookie store.
             builder.Services.AddSingleton<Services.ApiService>();

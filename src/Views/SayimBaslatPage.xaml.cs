@@ -22,6 +22,7 @@ namespace Sayim.Views
         private DateTime _seciliTarih = DateTime.Today;
         private bool _isLoading = false;
         private bool _depolarYuklendi = false;
+        private int _filtreCalismasi = 0;
 
         public ObservableCollection<DepotModel> Depolar 
         { 
@@ -121,6 +122,7 @@ namespace Sayim.Views
                     SeciliDepo = FiltrelenmisDepolar[0];
                     SeciliDepo.IsSelected = true;
                     
+                    UpdateDepoUI();
                     UpdateSelectedDepoLabel();
                     UpdateSayimBaslatButton();
                 }
@@ -214,8 +216,8 @@ namespace Sayim.Views
                 ).ToList();
                 
                 
-                // Clear and Add do not go through the Depolar setter, so no filter runs here. The
-                // visible frames are rebuilt on the next OnAppearing or search change.
+                // Clear and Add do not go through the Depolar setter, so the filter is run below once
+                // the list is filled, in case the page has already appeared.
                 Depolar.Clear();
                 if (depolar.Count > 0)
                 {
@@ -244,6 +246,7 @@ namespace Sayim.Views
                 // Set only when loading got this far, even if Depolar ended up empty. OnAppearing
                 // checks the count separately.
                 _depolarYuklendi = true;
+                await FiltreleDepolarAsync();
             }
             catch (Exception ex)
             {
@@ -301,7 +304,7 @@ namespace Sayim.Views
                         SeciliDepo = depo;
                         SeciliDepo.IsSelected = true;
                         
-                        // Recolours only each frame's background and border.
+                        // Recolours each frame, its labels and its checkmark.
                         UpdateDepoUI();
                         UpdateSelectedDepoLabel();
                         UpdateSayimBaslatButton();
@@ -354,6 +357,14 @@ namespace Sayim.Views
                             {
                                 frame.BackgroundColor = Color.FromArgb("#F8FAFC");
                                 frame.BorderColor = Colors.Transparent;
+                            }
+
+                            // Same colours and checkmark as CreateDepoFrame gives the frame's content
+                            if (frame.Content is Grid grid && grid.Children[1] is StackLayout yazilar && grid.Children[2] is Label checkmark)
+                            {
+                                ((Label)yazilar.Children[0]).TextColor = depo.IsSelected ? Color.FromArgb("#2563EB") : Color.FromArgb("#1E293B");
+                                ((Label)yazilar.Children[1]).TextColor = depo.IsSelected ? Color.FromArgb("#1E40AF") : Color.FromArgb("#64748B");
+                                checkmark.IsVisible = depo.IsSelected;
                             }
                         }
                     }
@@ -453,6 +464,8 @@ namespace Sayim.Views
                 // Kept so the selection can survive the rebuild if the depot is still in the
                 // results.
                 var oncekiSeciliDepo = SeciliDepo;
+                // A later run supersedes this one; it stops at its next yield.
+                var calisma = ++_filtreCalismasi;
                 
                 FiltrelenmisDepolar.Clear();
                 // All frames are rebuilt from scratch on every filter.
@@ -489,6 +502,7 @@ namespace Sayim.Views
                     if (olusturulanSayisi % 10 == 0)
                     {
                         await Task.Yield();
+                        if (calisma != _filtreCalismasi) return;
                     }
                 }
 
@@ -513,9 +527,11 @@ namespace Sayim.Views
                     SeciliDepo = null;
                 }
                 
-                // Frames were built before the selection above was settled, so their colours are
-                // refreshed here.
+                // Frames were built before the selection above was settled, so their colours, the
+                // selected-depot label and the start button are refreshed here.
                 UpdateDepoUI();
+                UpdateSelectedDepoLabel();
+                UpdateSayimBaslatButton();
                 
                 UpdateAramaSonucuBilgisi();
             }
@@ -525,8 +541,8 @@ namespace Sayim.Views
         }
 
         /// <summary>
-        /// The label colours and the checkmark read IsSelected only here. Later changes reach just
-        /// the frame's background and border, through UpdateDepoUI.
+        /// The colours and the checkmark follow IsSelected here; later changes reach them through
+        /// UpdateDepoUI.
         /// </summary>
         private Frame CreateDepoFrame(DepotModel depo)
         {

@@ -32,11 +32,12 @@ namespace Sayim.Views
                         $"Evrak No: {_evrakNo}\nToplam Satır: {_toplamSatir}\n\nEvrak başarıyla kaydedildi. Verileri Gönderin.", "Tamam");
 
                     // Evrak bitirildi - MenuPage'e dön
-                    var httpClient = new HttpClient();
-                    var apiService = new ApiService(httpClient, new SettingsService());
-                    var menuSettings = new SettingsService();
-                    var menuSqliteService = new SQLiteService();
-                    var menuUserService = new UserService(menuSqliteService);
+                    // The menu gets the app's services, so it keeps the logged-in user
+                    var services = IPlatformApplication.Current!.Services;
+                    var apiService = services.GetRequiredService<ApiService>();
+                    var menuSettings = services.GetRequiredService<SettingsService>();
+                    var menuSqliteService = services.GetRequiredService<SQLiteService>();
+                    var menuUserService = services.GetRequiredService<UserService>();
                     var menuPage = new MenuPage(apiService, menuSettings, menuSqliteService, menuUserService);
                     Application.Current.MainPage = new NavigationPage(menuPage);
                 }
@@ -103,6 +104,7 @@ namespace Sayim.Views
                 System.Diagnostics.Debug.WriteLine($"Evrak sayım verileri yüklenirken hata: {ex.Message}");
                 // Hata olsa da loading'i kapat
                 await InitializePageAfterLoadAsync();
+                await MainThread.InvokeOnMainThreadAsync(() => ShowError($"Evrak sayım verileri yüklenirken hata: {ex.Message}"));
             }
         }
 
@@ -764,10 +766,12 @@ namespace Sayim.Views
 
             // Android'te numeric entry'nin focus ile sistem klavyesi çıkmasını engelle
             // Bunu sadece bir kez handler hazır olduğunda yap
+            var odakYenilendi = false;
             entry.Focused += (s, e) =>
             {
-                if (entry.Handler != null && entry.Handler.PlatformView != null)
+                if (!odakYenilendi && entry.Handler != null && entry.Handler.PlatformView != null)
                 {
+                    odakYenilendi = true;
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
                         entry.Unfocus();

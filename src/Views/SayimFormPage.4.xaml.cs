@@ -235,10 +235,12 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
                         if (g)
                         {
                             ShowSuccess(($"Miktar güncellendi: {miktar}"));
-                            LoadEvrakSayimVerileriAsync();
+                            await LoadEvrakSayimVerileriAsync();
                         }
                         else
                         {
+                            // Listeyi veritabanındaki miktarlarla yenile
+                            await LoadEvrakSayimVerileriAsync();
                             await DisplayAlert("Hata", "Miktar güncellenemedi.", "Tamam");
                         }
                     }

@@ -156,6 +156,8 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
 					existingEntity.SymLastupUser = 1;
 					var upd = await _sqliteService.UpdateSayimSonucuAsync(existingEntity);
 					res = upd ? 1 : 0;
+					// The count went into this existing line, so its number is the one reported
+					satirNo = existingEntity.SymSatirno;
 				}
 				else
 				{
@@ -180,7 +182,7 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
 				// The form is cleared but keeps the selected stock, so counting can continue on
 				// the same item.
 				await ClearForm(); // Stok bilgilerini koruyarak temizle
-				LoadEvrakSayimVerileriAsync(); // Verileri yenile
+				await LoadEvrakSayimVerileriAsync(); // Verileri yenile
 				UpdateToplamSatir(); // Toplam satır sayısını güncelle
 			}
             else

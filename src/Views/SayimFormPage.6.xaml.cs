@@ -214,7 +214,7 @@ namespace Sayim.Views
                         // stores a status message in Stkkodu.
                         var stokKartResponse = await sayimService.GetSingleEntityAsync(request =>
                         {
-                            request.Query = $"Id eq {barkodObj.StokKartId}";
+                            request.Query = $"StokKartId eq {barkodObj.StokKartId}";
                             request.Expand = new[] { "StokKart" };
                             request.Top = 1;
                         });
@@ -404,8 +404,9 @@ namespace Sayim.Views
         }
 
         /// <summary>
-        /// This is async void, and it drives navigation itself. It pops when the stack has more
-        /// than one page, then also navigates "..", and every failure is only logged.
+        /// This is async void, and it drives navigation itself while the page is still on top: it
+        /// pops when the stack has more than one page, else navigates "..", and every failure is
+        /// only logged.
         /// </summary>
         protected override async void OnDisappearing()
         {
@@ -432,15 +433,17 @@ namespace Sayim.Views
                     }
                 }
 
-                if (Shell.Current?.Navigation?.NavigationStack?.Count > 1)
+                // A back or a push has already moved away from this page; navigating again would
+                // remove other pages. Only while the page is still on top is it closed here.
+                if (Shell.Current?.CurrentPage == this && Shell.Current.Navigation.NavigationStack.Count > 1)
                 {
                     await Shell.Current.Navigation.PopAsync();
                     didPop = true;
                 }
 
-                // This runs even after a successful pop. If Shell.Current is null, it throws and
-                // is handled by the catch.
-                await Shell.Current.GoToAsync("..");
+                // After a pop the page is gone, so ".." is used only when no pop was made.
+                if (!didPop && Shell.Current?.CurrentPage == this)
+                    await Shell.Current.GoToAsync("..");
                 System.Diagnostics.Debug.WriteLine("[SayimFormPage] Back navigation executed");
             }
             catch (Exception ex)
@@ -451,7 +454,7 @@ namespace Sayim.Views
                 {
                     // didPop prevents a second pop when the failure came from GoToAsync after the
                     // stack had already been popped.
-                    if (!didPop && Shell.Current?.Navigation?.NavigationStack?.Count > 1)
+                    if (!didPop && Shell.Current?.CurrentPage == this && Shell.Current.Navigation.NavigationStack.Count > 1)
                         await Shell.Current.Navigation.PopAsync();
                 }
                 catch (Exception ex2)

@@ -25,14 +25,26 @@ public class SayimTests
         ekran = ortam.Yaz("(Depo adı", "şube");
         Assert.DoesNotContain("Depo No: 1", ekran);
         Assert.Contains("1 / 2 depo gösteriliyor", ekran);
+        Assert.Contains("Seçilen Depo: Şube Depo (No: 2)", ekran);
         ortam.Yaz("şube", "");
+        ekran = Satirlar(ortam.Komut($"tap {ortam.Numara("▶")}"));
+        Assert.Contains("Seçilen Depo: Merkez Depo (No: 1)", ekran);
+        Assert.Contains("Depo No: 1\n✓", ekran);
+        Assert.DoesNotContain("Depo No: 2\n✓", ekran);
         ekran = ortam.Komut($"tap {ortam.NumaraSonra("Merkez Depo")}");
         Assert.Contains("Seçilen Depo: Şube Depo (No: 2)", ekran);
 
         var form = ortam.Dokun("Sayımı Başlat");
         Assert.StartsWith("=== Sayım Formu ===", form);
         Assert.Contains("Şube Depo\nEvrak:\n1\n", form.Replace("\r", ""));
+
+        ekran = Satirlar(ortam.Komut("back"));
+        Assert.Contains("Seçilen Depo: Merkez Depo (No: 1)", ekran);
+        Assert.Contains("Depo No: 1\n✓", ekran);
+        Assert.DoesNotContain("Depo No: 2\n✓", ekran);
     }
+
+    private static string Satirlar(string ekran) => string.Join("\n", ekran.Replace("\r", "").Split('\n').Select(s => s.Trim()));
 
     [Fact]
     public void Barkod_miktar_penceresini_acar_ekle_satiri_kaydeder_ve_evrak_bitince_menuye_doner()
