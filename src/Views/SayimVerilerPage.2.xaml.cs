@@ -82,16 +82,17 @@ namespace Sayim.Views
                 // Gönderilmemiş evrakları yükle
                 var gonderilmemiser = await _databaseService.GetGonderilmemisEvraklarAsync();
                 
-                // The locally stored unsent documents are loaded after LoadYendirmeFisleri, so
-                // EvrakListesi ends up holding this local list and replaces anything the API step
-                // put there. A null result is handled the same as an empty one.
-                if (gonderilmemiser == null || gonderilmemiser.Count == 0)
+                // The locally stored unsent documents fill EvrakListesi only when LoadYendirmeFisleri
+                // left it empty, so an API-loaded, status-labelled list is kept. A null result is
+                // handled the same as an empty one.
+                if (EvrakListesi.Count == 0 && (gonderilmemiser == null || gonderilmemiser.Count == 0))
                 {
                     EmptyLabel.IsVisible = true;
                     EvrakListesi = new ObservableCollection<YonlendirmeFisi>();
                 }
-                else
+                else if (EvrakListesi.Count == 0)
                 {
+                    EmptyLabel.IsVisible = false;
                     // A new collection is assigned instead of editing the old one, so the setter
                     // raises PropertyChanged and the bound CollectionView picks up the new
                     // instance.
@@ -400,14 +401,12 @@ namespace Sayim.Views
                 // Arayüzü güncelle
                 if (basarili)
                 {
-                    // The success label is set before the reload. LoadVerilerAsync hides
-                    // SuccessMessageLabel at its start, so this message is cleared once the
-                    // refresh begins.
+                    // Verileri yenile. LoadVerilerAsync hides SuccessMessageLabel at its start, so
+                    // the success label is set after the reload.
+                    await LoadVerilerAsync();
+                    
                     SuccessMessageLabel.Text = message;
                     SuccessMessageLabel.IsVisible = true;
-                    
-                    // Verileri yenile
-                    await LoadVerilerAsync();
                 }
                 else
                 {

@@ -265,7 +265,10 @@ namespace Sayim.Views
             set
             {
                 if (SetProperty(ref _startDate, value))
+                {
                     ApplyFilters();
+                    OnPropertyChanged(nameof(IsFilterHintVisible));
+                }
             }
         }
 
@@ -275,7 +278,10 @@ namespace Sayim.Views
             set
             {
                 if (SetProperty(ref _endDate, value))
+                {
                     ApplyFilters();
+                    OnPropertyChanged(nameof(IsFilterHintVisible));
+                }
             }
         }
 
@@ -291,13 +297,8 @@ namespace Sayim.Views
 
         private void OnEndDateSelected(object? sender, DateChangedEventArgs e)
         {
+            // Bitiş tarihi filtrede dahil olarak karşılaştırılır, bu yüzden gün eklenmez
             EndDate = e.NewDate;
-
-            // Eğer bitiş tarihi seçildiyse, bitiş adına 1 gün de ekliyoruz
-            if (EndDate.HasValue)
-            {
-                EndDate = EndDate.Value.AddDays(1);
-            }
         }
         private void PasswordStepper_ValueChanged(object? sender, ValueChangedEventArgs e)
         {

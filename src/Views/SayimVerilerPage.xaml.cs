@@ -162,6 +162,8 @@ namespace Sayim.Views
 
         private async void OnYenileClicked(object sender, EventArgs e)
         {
+            // An earlier load error is cleared; a failing load shows it again
+            ErrorMessageLabel.IsVisible = false;
             LoadEvrakListesi();
             LoadGonderilenVeriler();
         }
@@ -171,10 +173,12 @@ namespace Sayim.Views
             try
             {
                 // Veri gönderme sayfasına git
-                var apiService = new ApiService(new System.Net.Http.HttpClient(), new SettingsService());
-                var settingsService = new SettingsService();
-                var sqliteService = new SQLiteService();
-                var userService = new UserService(sqliteService);
+                // The menu gets the app's services, so it keeps the logged-in user
+                var services = IPlatformApplication.Current!.Services;
+                var apiService = services.GetRequiredService<ApiService>();
+                var settingsService = services.GetRequiredService<SettingsService>();
+                var sqliteService = services.GetRequiredService<SQLiteService>();
+                var userService = services.GetRequiredService<UserService>();
                 
                 var menuPage = new MenuPage(apiService, settingsService, sqliteService, userService);
                 Application.Current.MainPage = new NavigationPage(menuPage);

@@ -17,7 +17,7 @@ public class SayimVerileriTests
         ortam.Barkod("2700001012345");
         ortam.Dokun("Kaydet ve Gönder");
         ortam.Komut("Evet");
-        ortam.Komut("Tamam");
+        Assert.StartsWith("=== Kullanıcı:  AHMET ===", ortam.Komut("Tamam"));
 
         var liste = ortam.Dokun("Sayım Verilerini Aç").Replace("\r", "");
         Assert.Contains($"Evrak No: 1\nDepo: Merkez Depo\nTarih: {DateTime.Today:dd/MM/yyyy}\nSayılan Stok: 2 adet", liste);
@@ -32,6 +32,6 @@ public class SayimVerileriTests
 
         ortam.Komut("back");
         Assert.Contains("Sayılan Stok: 3 adet", ortam.Dokun("Yenile"));
-        Assert.StartsWith("=== Sayım Sistemi ===", ortam.Dokun("Veri Gönder"));
+        Assert.StartsWith("=== Kullanıcı:  AHMET ===", ortam.Dokun("Veri Gönder"));
     }
 }
