@@ -124,7 +124,7 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
 #endregion
     
 
-    private bool IsMevcutKayit(global::Sayim.Models.Database.SayimSonucuEntity s)
+    private bool IsMevcutKayit(SayimSonucuEntity s)
     {
         return s.SymGuid == _mevcutKayitGuid;
     }
@@ -211,30 +211,26 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
     {
         try
         {
-            var s = (sender as Microsoft.Maui.Controls.Button)?.BindingContext;
-            var p = s as global::Sayim.Models.Database.SayimSonucuEntity;
-            if (p != null)
+            if ((sender as Microsoft.Maui.Controls.Button)?.BindingContext is SayimSonucuEntity veri)
             {
-                var initialVal = p.SymMiktar1.ToString();
-                var r = await ShowNumericPromptAsync(
+                var yeniMiktarText = await ShowNumericPromptAsync(
                     "Miktar Düzenle",
-                    $"Stok: {p.SymStokkodu}\n" +
-                        $"Mevcut Miktar: {p.SymMiktar1}\n\n" +
+                    $"Stok: {veri.SymStokkodu}\n" +
+                        $"Mevcut Miktar: {veri.SymMiktar1}\n\n" +
                         $"Yeni miktarı girin:",
-                    initialVal);
+                    veri.SymMiktar1.ToString());
 
-                if (!string.IsNullOrEmpty(r) && r != "İptal")
+                if (!string.IsNullOrEmpty(yeniMiktarText) && yeniMiktarText != "İptal")
                 {
-                    if (TryParseMiktar(r, out var miktar))
+                    if (TryParseMiktar(yeniMiktarText, out var miktar))
                     {
-                        p.SymMiktar1 = (double)miktar;
-                        p.SymLastupDate = DateTime.Now;
-                        p.SymLastupUser = 1;
+                        veri.SymMiktar1 = (double)miktar;
+                        veri.SymLastupDate = DateTime.Now;
+                        veri.SymLastupUser = 1;
 
-                        var g = await _sqliteService.UpdateSayimSonucuAsync(p);
-                        if (g)
+                        if (await _sqliteService.UpdateSayimSonucuAsync(veri))
                         {
-                            ShowSuccess(($"Miktar güncellendi: {miktar}"));
+                            ShowSuccess($"Miktar güncellendi: {miktar}");
                             await LoadEvrakSayimVerileriAsync();
                         }
                         else

@@ -300,7 +300,7 @@ namespace Sayim.Views
             // Bitiş tarihi filtrede dahil olarak karşılaştırılır, bu yüzden gün eklenmez
             EndDate = e.NewDate;
         }
-        private void PasswordStepper_ValueChanged(object? sender, ValueChangedEventArgs e)
+        private void QuantityStepper_ValueChanged(object? sender, ValueChangedEventArgs e)
         {
             var stepper = sender as Stepper;
             if (stepper == null) return;
@@ -344,7 +344,7 @@ namespace Sayim.Views
             RefreshSayimlarList();
         }
 
-        private async Task ConfirmDeleteSayiAsync(Sayim_Verileri target)
+        private async Task ConfirmDeleteSayimAsync(Sayim_Verileri target)
         {
             var confirm = await App.Current!.MainPage!
                 .DisplayAlert("Onay", "Bu sayımı silmek istiyor musunuz?", "Evet", "Hayır");

@@ -76,16 +76,16 @@ namespace Sayim.Views
                 ErrorMessageLabel.IsVisible = false;
                 SuccessMessageLabel.IsVisible = false;
 
-                // Yendirme fişlerini sayım sayfasında çalışan LoadYendirmeFisleri metoduyla yükleyelim
-                await LoadYendirmeFisleri();
+                // Yönlendirme fişlerini sayım sayfasında çalışan LoadYonlendirmeFisleri metoduyla yükleyelim
+                await LoadYonlendirmeFisleri();
                 
                 // Gönderilmemiş evrakları yükle
-                var gonderilmemiser = await _databaseService.GetGonderilmemisEvraklarAsync();
+                var gonderilmemisler = await _databaseService.GetGonderilmemisEvraklarAsync();
                 
-                // The locally stored unsent documents fill EvrakListesi only when LoadYendirmeFisleri
+                // The locally stored unsent documents fill EvrakListesi only when LoadYonlendirmeFisleri
                 // left it empty, so an API-loaded, status-labelled list is kept. A null result is
                 // handled the same as an empty one.
-                if (EvrakListesi.Count == 0 && (gonderilmemiser == null || gonderilmemiser.Count == 0))
+                if (EvrakListesi.Count == 0 && (gonderilmemisler == null || gonderilmemisler.Count == 0))
                 {
                     EmptyLabel.IsVisible = true;
                     EvrakListesi = new ObservableCollection<YonlendirmeFisi>();
@@ -96,7 +96,7 @@ namespace Sayim.Views
                     // A new collection is assigned instead of editing the old one, so the setter
                     // raises PropertyChanged and the bound CollectionView picks up the new
                     // instance.
-                    EvrakListesi = new ObservableCollection<YonlendirmeFisi>(gonderilmemiser);
+                    EvrakListesi = new ObservableCollection<YonlendirmeFisi>(gonderilmemisler);
                 }
 
                 // Gönderilen verileri yükle
@@ -115,8 +115,8 @@ namespace Sayim.Views
             }
         }
 
-        // Yendirme fişlerini sayım sayfasında çalıştığı şekilde yükler
-        private async Task LoadYendirmeFisleri()
+        // Yönlendirme fişlerini sayım sayfasında çalıştığı şekilde yükler
+        private async Task LoadYonlendirmeFisleri()
         {
             try
             {
@@ -279,7 +279,7 @@ namespace Sayim.Views
                     }
                     catch (Exception ex)
                     {
-                        System.Diagnostics.Debug.WriteLine($"LoadYendirmeFisleri - Yerel veritabanı hatası: {ex.Message}");
+                        System.Diagnostics.Debug.WriteLine($"LoadYonlendirmeFisleri - Yerel veritabanı hatası: {ex.Message}");
                         // On a local read error the list is emptied, so the empty notice is shown
                         // below instead of an error message.
                         EvrakListesi = new ObservableCollection<YonlendirmeFisi>();
@@ -300,7 +300,7 @@ namespace Sayim.Views
             {
                 // Errors here only log and show the empty notice. They do not reach the
                 // ErrorMessageLabel set by the caller.
-                System.Diagnostics.Debug.WriteLine($"LoadYendirmeFisleri Hatası: {ex.Message}");
+                System.Diagnostics.Debug.WriteLine($"LoadYonlendirmeFisleri Hatası: {ex.Message}");
                 EmptyLabel.IsVisible = true;
             }
         }
