@@ -179,8 +179,7 @@ namespace Sayim.Services
                             
                             // 200 OK veya kalıcı yönlendirme durumları başarılı
                             if (response.IsSuccessStatusCode || 
-                                response.StatusCode == System.Net.HttpStatusCode.Moved || 
-                                response.StatusCode == System.Net.HttpStatusCode.Moved)
+                                response.StatusCode == HttpStatusCode.MovedPermanently)
                             {
                                 
                                 return true;

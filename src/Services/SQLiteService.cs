@@ -135,13 +135,11 @@ namespace Sayim.Services
                 return await Task.Run(() =>
                 {
                     var entities = _database.Table<DepotEntity>().ToList();
-                    var depots = entities.Select(e => new DepotModel
+                    return entities.Select(e => new DepotModel
                     {
                         DepNo = e.DepNo,
                         DepAdi = e.DepAdi
                     }).ToList();
-
-                    return depots;
                 });
             }
             catch (Exception ex)
@@ -362,8 +360,7 @@ namespace Sayim.Services
         {
             try
             {
-                var count = _database.Table<StockEntity>().Count();
-                return count;
+                return _database.Table<StockEntity>().Count();
             }
             catch (Exception ex)
             {
@@ -478,8 +475,7 @@ namespace Sayim.Services
         {
             try
             {
-                var count = _database.Table<BarcodeEntity>().Count();
-                return count;
+                return _database.Table<BarcodeEntity>().Count();
             }
             catch (Exception ex)
             {
@@ -500,7 +496,7 @@ namespace Sayim.Services
                 var syncTimes = new[] { lastUserSync, lastDepotSync, lastStockSync, lastBarcodeSync }
                     .Where(t => t != DateTime.MinValue).ToArray();
 
-                return syncTimes.Any() ? syncTimes.Min() : (DateTime?)null;
+                return syncTimes.Any() ? syncTimes.Min() : null;
             }
             catch
             {
@@ -588,20 +584,17 @@ namespace Sayim.Services
                     return 0;
                 }
                 
-                var result = await Task.Run(() => 
+                return await Task.Run(() => 
                 {
                     try
                     {
-                        var insertResult = _database.Insert(sayimSonucu);
-                        return insertResult;
+                        return _database.Insert(sayimSonucu);
                     }
                     catch (Exception insertEx)
                     {
                         throw;
                     }
                 });
-                
-                return result;
             }
             catch (Exception ex)
             {
@@ -630,8 +623,7 @@ namespace Sayim.Services
             {
                 return await Task.Run(() =>
                 {
-                    var results = _database.Table<SayimSonucuEntity>().Where(s => !s.Gonderildi).ToList();
-                    return results;
+                    return _database.Table<SayimSonucuEntity>().Where(s => !s.Gonderildi).ToList();
                 });
             }
             catch (Exception ex)
@@ -812,7 +804,7 @@ namespace Sayim.Services
                     if (stockEntity == null)
                         return null;
 
-                    var stockModel = new StockModel
+                    return new StockModel
                     {
                         StoKod = stockEntity.StoKod,
                         StoIsim = stockEntity.StoIsim,
@@ -876,8 +868,6 @@ namespace Sayim.Services
                         StoYerliYabanci = stockEntity.StoYerliYabanci,
                         StoMensei = stockEntity.StoMensei
                     };
-
-                    return stockModel;
                 });
             }
             catch (Exception ex)

@@ -147,8 +147,8 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
 			if (!string.IsNullOrWhiteSpace(_mevcutKayitGuid))
 			{
 				// Sayım Sonucu düzenleme (mevcut kayıt güncelle)
-				var existingObj = await _sqliteService.GetSayimSonucuByGuidAsync(_mevcutKayitGuid);
-				if (existingObj is SayimSonucuEntity existingEntity)
+				var existingEntity = await _sqliteService.GetSayimSonucuByGuidAsync(_mevcutKayitGuid);
+				if (existingEntity != null)
 				{
 					// decimal -> double dönüşümü
 					existingEntity.SymMiktar1 = existingEntity.SymMiktar1 + (double)miktarDecimal;

@@ -3,6 +3,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Animations;
 using Sayim.Models;
+using Sayim.Models.Database;
 using Sayim.Services;
 using System;
 using System.Net.Http;
@@ -340,7 +341,7 @@ namespace Sayim.Views
         {
             if (e.CurrentSelection.Count > 0)
             {
-                var veri = e.CurrentSelection[0] as Sayim.Models.Database.SayimSonucuEntity;
+                var veri = e.CurrentSelection[0] as SayimSonucuEntity;
                 if (veri != null)
                 {
                     SeciliEvrakSayimVeri = veri;
@@ -352,7 +353,7 @@ namespace Sayim.Views
         {
             try
             {
-                if (sender is Button button && button.CommandParameter is Sayim.Models.Database.SayimSonucuEntity veri)
+                if (sender is Button button && button.CommandParameter is SayimSonucuEntity veri)
                 {
                     // İlk olarak base unit'i kaydetmek için direkt olarak veriyi düzenleme
                     // Önce stok verilerini uygun şekilde düzenleme moduna ayarlamak için gerekli işlemleri yap
@@ -372,7 +373,7 @@ namespace Sayim.Views
         /// <summary>
         /// Satırın stokunu yükler ve miktar popup'ını açar; girilen miktar bu satıra eklenir.
         /// </summary>
-        private async Task LoadDataForEditWithBaseUnit(Sayim.Models.Database.SayimSonucuEntity veri)
+        private async Task LoadDataForEditWithBaseUnit(SayimSonucuEntity veri)
         {
             PageLoadingOverlay.IsVisible = true;
             try
@@ -398,7 +399,7 @@ namespace Sayim.Views
         {
             try
             {
-                if (sender is Button button && button.CommandParameter is Sayim.Models.Database.SayimSonucuEntity veri)
+                if (sender is Button button && button.CommandParameter is SayimSonucuEntity veri)
                 {
                     bool sil = await DisplayAlert("Kaydı Sil", 
                         $"Stok Kodu: {veri.SymStokkodu}\nStok İsmi: {veri.StokIsmi}\n\nBu sayım sonucunu silmek istediğinizden emin misiniz?", 

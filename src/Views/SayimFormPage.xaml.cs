@@ -513,10 +513,10 @@ public partial class SayimFormPage : ContentPage, INotifyPropertyChanged
         if (TryParseMiktar(text, out var miktar))
         {
             // Limit
-            if (miktar > 500000m)
+            if (miktar > MaxAllowedMiktar)
             {
                 // The limit is inclusive: 500000 is accepted, 500000.001 is not.
-                ShowError($"Miktar {500000m:N0} değerini aşamaz.");
+                ShowError($"Miktar {MaxAllowedMiktar:N0} değerini aşamaz.");
                 RestoreLastValidMiktar();
                 return;
             }
