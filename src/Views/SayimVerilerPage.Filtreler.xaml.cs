@@ -237,7 +237,7 @@ namespace Sayim.Views
 
 
 
-        // ✅ Property tanimlari
+        // Property tanimlari
         private ObservableCollection<Sayim_Verileri> filteredSayimlar;
         public ObservableCollection<Sayim_Verileri> FilteredSayimlar
         {
@@ -322,7 +322,7 @@ namespace Sayim.Views
             {
                 if (ExportPaths.Contains(p)) ExportPaths.Remove(p);
 
-                // ✅ Üzerindeki wizard ikonunu da flip state'inden sil
+                // Üzerindeki wizard ikonunu da flip state'inden sil
                 _exportFlipFaceFDictByPath.Remove(p);
             }
         }
