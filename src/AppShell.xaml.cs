@@ -12,14 +12,7 @@ namespace Sayim
             // Login sayfası sınıf oluşturucu enjeksiyonu ile servislerle çözülür
             // The services are the singletons registered in MauiProgram, so login shares their
             // HttpClient (cookies, timeout, redirects) and OnSleep can cancel its requests.
-            var services = IPlatformApplication.Current!.Services;
-            var settingsService = services.GetRequiredService<Services.SettingsService>();
-            var sqliteService = services.GetRequiredService<Services.SQLiteService>();
-            var userService = services.GetRequiredService<Services.UserService>();
-            var apiService = services.GetRequiredService<Services.ApiService>();
-            // The login page gets its dependencies through its constructor, so it must be created
-            // after all four services.
-            var loginPage = new LoginPage(apiService, settingsService, sqliteService, userService);
+            var loginPage = IPlatformApplication.Current!.Services.GetRequiredService<LoginPage>();
             
             // Shell içine login sayfasını ekle
             var shellContent = new ShellContent

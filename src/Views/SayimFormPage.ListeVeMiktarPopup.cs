@@ -34,12 +34,7 @@ namespace Sayim.Views
 
                     // Evrak bitirildi - MenuPage'e dön
                     // The menu gets the app's services, so it keeps the logged-in user
-                    var services = IPlatformApplication.Current!.Services;
-                    var apiService = services.GetRequiredService<ApiService>();
-                    var menuSettings = services.GetRequiredService<SettingsService>();
-                    var menuSqliteService = services.GetRequiredService<SQLiteService>();
-                    var menuUserService = services.GetRequiredService<UserService>();
-                    var menuPage = new MenuPage(apiService, menuSettings, menuSqliteService, menuUserService);
+                    var menuPage = IPlatformApplication.Current!.Services.GetRequiredService<MenuPage>();
                     Application.Current.MainPage = new NavigationPage(menuPage);
                 }
             }

@@ -174,13 +174,7 @@ namespace Sayim.Views
             {
                 // Veri gönderme sayfasına git
                 // The menu gets the app's services, so it keeps the logged-in user
-                var services = IPlatformApplication.Current!.Services;
-                var apiService = services.GetRequiredService<ApiService>();
-                var settingsService = services.GetRequiredService<SettingsService>();
-                var sqliteService = services.GetRequiredService<SQLiteService>();
-                var userService = services.GetRequiredService<UserService>();
-                
-                var menuPage = new MenuPage(apiService, settingsService, sqliteService, userService);
+                var menuPage = IPlatformApplication.Current!.Services.GetRequiredService<MenuPage>();
                 Application.Current.MainPage = new NavigationPage(menuPage);
             }
             catch (Exception ex)
